@@ -16,6 +16,10 @@ namespace Renterix.Utils
         /// <summary>
         /// The log message describes a failing operation. The application may not be functioning correctly and user interaction may be required.
         /// </summary>
-        Error
+        Error,
+        /// <summary>
+        /// The log message describes a failure the application can't recover from.
+        /// </summary>
+        Severe
     }
 }

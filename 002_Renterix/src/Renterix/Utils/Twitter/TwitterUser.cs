@@ -1,4 +1,4 @@
-namespace DorlaTec
+namespace Renterix.Utils.Twitter
 {
     /// <summary>
     /// Immutable snapshot of one account's profile: every value is set once in the constructor and
