@@ -110,9 +110,7 @@ def user_xml(u, with_status=False):
 
 
 def status_xml(s, user):
-    geo = ""
-    if s.get("lat") is not None:
-        geo = "<geo><georss:point>%s %s</georss:point></geo>" % (s["lat"], s["long"])
+    geo = "<geo><point>%s %s</point></geo>" % (s["lat"], s["long"]) if s.get("lat") is not None else ""
     inner = user_xml(user) if user else ""
     return ("<status><created_at>%s</created_at><id>%s</id><text>%s</text><source>web</source>"
             "<truncated>false</truncated><in_reply_to_status_id></in_reply_to_status_id>"

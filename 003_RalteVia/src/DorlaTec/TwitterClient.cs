@@ -8,6 +8,7 @@ using System.Xml.Schema;
 using System.IO;
 using System.Web;
 using System.Globalization;
+using Renterix.Utils.Twitter;
 
 namespace DorlaTec
 {
@@ -228,13 +229,13 @@ namespace DorlaTec
 
             // Decides where an <id> is stored: true stores it as the user id, false as the status
             // id. With statusFirst it is true only between <user> and </user>. Otherwise it is
-            // false between <status> and </status> and true after each </status>. It is never
-            // reset between records.
-            bool first = false;
+            // true from the start, false between <status> and </status> and true after each
+            // </status>, so the first user's id is not taken for a status id.
+            bool first = !statusFirst;
 
-            long statusId = 0;
+            ulong statusId = 0;
             string createdAtString = null;
-            long userId = 0;
+            ulong userId = 0;
             string userName = null;
             string userScreenname = null;
             string userDescription = null;
@@ -245,12 +246,12 @@ namespace DorlaTec
             int userFollowersCount = 0;
             
             DateTime createdAt = DateTime.MinValue;
-            long id = 0;
+            ulong id = 0;
             string text = null;
             string source = null;
             bool truncated = false;
-            long inReplyToStatusId = 0;
-            long inReplyToUserId = 0;
+            ulong inReplyToStatusId = 0;
+            ulong inReplyToUserId = 0;
             bool favorited = false;
             
             using (XmlReader reader = XmlReader.Create(sr, settings))
@@ -378,7 +379,7 @@ namespace DorlaTec
                         case "id":
                             // This conversion is not guarded. An empty or non-numeric id throws
                             // out of the parser, and the public methods turn that into null.
-                            statusId = Convert.ToInt64(reader.ReadString());
+                            statusId = Convert.ToUInt64(reader.ReadString());
                             if (first)
                                 userId = statusId;
                             else
@@ -427,7 +428,7 @@ namespace DorlaTec
                                 {
                                     string itrsidString = reader.ReadString();
                                     if (itrsidString != string.Empty)
-                                        inReplyToStatusId = Convert.ToInt64(itrsidString);
+                                        inReplyToStatusId = Convert.ToUInt64(itrsidString);
                                 }
                                 catch
                                 {
@@ -443,7 +444,7 @@ namespace DorlaTec
                                 {
                                     string itruidString = reader.ReadString();
                                     if (itruidString != string.Empty)
-                                        inReplyToUserId = Convert.ToInt64(itruidString);
+                                        inReplyToUserId = Convert.ToUInt64(itruidString);
                                 }
                                 catch
                                 {

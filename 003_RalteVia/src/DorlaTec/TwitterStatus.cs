@@ -1,4 +1,5 @@
 using System;
+using Renterix.Utils.Twitter;
 
 namespace DorlaTec {
 	/// <summary>
