@@ -3,6 +3,7 @@ using System;
 using System.Windows.Forms;
 using System.Threading;
 using System.IO;
+using Settings = RalteVia.UserSettings;
 
 namespace RalteVia
 {

@@ -166,9 +166,10 @@ namespace Renterix.Utils
                     doc.Load(path);
                     foreach (XmlNode node in doc.DocumentElement.ChildNodes)
                     {
+                        // An element with elements inside hands on its inner XML, any other its text.
                         if (node.NodeType == XmlNodeType.Element)
                         {
-                            LoadFromXmlElement(node.Name, node.InnerText);
+                            LoadFromXmlElement(node.Name, node.SelectSingleNode("*") != null ? node.InnerXml : node.InnerText);
                         }
                     }
                 }

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using Renterix.Utils;
+
+namespace RalteVia
+{
+    /// <summary>
+    /// RalteVia's settings: the accounts the engine runs, keyed by lower-case username, and the
+    /// Klout switch. The first use of <see cref="Settings"/> loads them.
+    /// </summary>
+    public sealed class UserSettings : RenterixSettingsBase
+    {
+        private const string ElementEnableKlout = "EnableKlout";
+        private const string ElementAccount = "Account";
+
+        private static UserSettings _settings;
+
+        private bool _enableKlout;
+        private readonly Dictionary<string, UserAccount> _accountDictionary = new Dictionary<string, UserAccount>();
+
+        private UserSettings()
+            : base("RalteVia")
+        {
+        }
+
+        public static UserSettings Settings
+        {
+            get
+            {
+                if (_settings == null)
+                {
+                    _settings = new UserSettings();
+                    _settings.Load();
+                }
+                return _settings;
+            }
+        }
+
+        public bool EnableKlout
+        {
+            get { lock (SettingsLock) { return _enableKlout; } }
+            set { lock (SettingsLock) { _enableKlout = value; } }
+        }
+
+        public Dictionary<string, UserAccount> AccountDictionary
+        {
+            get { return _accountDictionary; }
+        }
+
+        public override void ResetSettings()
+        {
+            base.ResetSettings();
+            _enableKlout = false;
+            _accountDictionary.Clear();
+        }
+
+        protected override void LoadFromXmlElement(string name, string value)
+        {
+            base.LoadFromXmlElement(name, value);
+            switch (name)
+            {
+                case ElementEnableKlout:
+                    bool.TryParse(value, out _enableKlout);
+                    break;
+                case ElementAccount:
+                    UserAccount account = ParseAccount(XElement.Parse("<Account>" + value + "</Account>"));
+                    if (!string.IsNullOrEmpty(account.Username))
+                        _accountDictionary[account.Username.ToLowerInvariant()] = account;
+                    break;
+            }
+        }
+
+        protected override void SaveToXmlWriter(XmlWriter writer)
+        {
+            base.SaveToXmlWriter(writer);
+            writer.WriteElementString(ElementEnableKlout, _enableKlout.ToString(CultureInfo.InvariantCulture));
+            foreach (UserAccount a in _accountDictionary.Values)
+            {
+                new XElement(ElementAccount,
+                    new XElement("Username", a.Username), new XElement("At", a.At), new XElement("Ats", a.Ats),
+                    new XElement("AutoFollow", a.AutoFollow), new XElement("AutoRemove", a.AutoRemove),
+                    new XElement("RemoveAfterDays", a.RemoveAfterDays), new XElement("FollowLimit", a.FollowLimit),
+                    new XElement("RemoveLimit", a.RemoveLimit), new XElement("IdsUpgraded", a.IdsUpgraded),
+                    new XElement("UseKloutForFollow", a.UseKloutForFollow), new XElement("UseKloutForRemove", a.UseKloutForRemove),
+                    new XElement("KloutFollowThreshold", a.KloutFollowThreshold), new XElement("KloutRemoveThreshold", a.KloutRemoveThreshold),
+                    a.AutoFollowExceptions.Select(e => new XElement("AutoFollowException", new XAttribute("Username", e.Username ?? ""), new XAttribute("Id", e.Id ?? ""))),
+                    a.AutoRemoveExceptions.Select(e => new XElement("AutoRemoveException", new XAttribute("Username", e.Username ?? ""), new XAttribute("Id", e.Id ?? ""))),
+                    a.Lists.Select(l => new XElement("List", new XAttribute("Name", l.ListName ?? ""), new XAttribute("Id", l.ListId ?? ""), new XAttribute("RemoveException", l.ListIsRemoveException))),
+                    a.RemoveCandidates.Select(c => new XElement("RemoveCandidate", new XAttribute("Username", c.Username ?? ""), new XAttribute("Id", c.Id ?? ""),
+                        new XAttribute("Added", c.Added), new XAttribute("UserAuthorized", c.UserAuthorized)))).WriteTo(writer);
+            }
+        }
+
+        private static UserAccount ParseAccount(XElement e)
+        {
+            UserAccount a = new UserAccount((string)e.Element("Username"), (string)e.Element("At"), (string)e.Element("Ats"),
+                (bool)e.Element("AutoFollow"), (bool)e.Element("AutoRemove"), (int)e.Element("RemoveAfterDays"), (int)e.Element("FollowLimit"),
+                (int)e.Element("RemoveLimit"), (bool)e.Element("IdsUpgraded"), (bool)e.Element("UseKloutForFollow"), (bool)e.Element("UseKloutForRemove"),
+                (double)e.Element("KloutFollowThreshold"), (double)e.Element("KloutRemoveThreshold"));
+            a.AutoFollowExceptions.AddRange(e.Elements("AutoFollowException").Select(x => new AccountInfo(Text(x, "Username"), Text(x, "Id"))));
+            a.AutoRemoveExceptions.AddRange(e.Elements("AutoRemoveException").Select(x => new AccountInfo(Text(x, "Username"), Text(x, "Id"))));
+            a.Lists.AddRange(e.Elements("List").Select(x => new ListInfo(Text(x, "Name"), Text(x, "Id"), (bool)x.Attribute("RemoveException"))));
+            a.RemoveCandidates.AddRange(e.Elements("RemoveCandidate").Select(x => new RemoveCandidate(Text(x, "Username"),
+                (DateTime)x.Attribute("Added"), (bool)x.Attribute("UserAuthorized"), Text(x, "Id"))));
+            return a;
+        }
+
+        /// <summary>
+        /// An attribute's value, with an empty one read back as the null it was saved from.
+        /// </summary>
+        private static string Text(XElement e, string attribute)
+        {
+            string value = (string)e.Attribute(attribute);
+            return string.IsNullOrEmpty(value) ? null : value;
+        }
+    }
+}
