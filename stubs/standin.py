@@ -500,6 +500,8 @@ class Handler(BaseHTTPRequestHandler):
         if "form-urlencoded" in self.headers.get("Content-Type", ""):
             params += parse_qsl(self.body.decode(), keep_blank_values=True)
         ctype, headers = "text/xml; charset=utf-8", {}
+        if host not in ("127.0.0.1", "localhost"):
+            time.sleep(float(STATE.get("delay", 0)))      # seconds per request, set by a test
         try:
             with LOCK:
                 if STATE["down"].get("all") and host != "127.0.0.1":

@@ -153,6 +153,25 @@ namespace Tests
         }
 
         [Fact]
+        public void ACancelledRunStopsAndStillSaves()
+        {
+            Alice();
+            var worker = new System.ComponentModel.BackgroundWorker { WorkerSupportsCancellation = true };
+            worker.DoWork += (s, e) => System.Threading.Thread.Sleep(3000);
+            worker.RunWorkerAsync();
+            worker.CancelAsync();
+            var engine = new FollowEngine(false, worker);
+            engine.LogLineAvailable += (sender, e) => _log.Add(e.LogLine);
+            System.IO.File.Delete(System.IO.Path.Combine(UserSettings.Settings.SettingsFolder, "Settings.xml"));
+
+            engine.RunEngine();
+
+            Assert.True(LogHas("Cancel requested, aborting"));
+            Assert.False(LogHas("Completed alice"));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(UserSettings.Settings.SettingsFolder, "Settings.xml")));
+        }
+
+        [Fact]
         public void SettingsAreSavedAndLoadedBack()
         {
             UserAccount alice = Alice();

@@ -7,7 +7,8 @@ namespace RalteVia
 {
     /// <summary>
     /// Runs the follow engine on a background worker, shows each log line as it arrives and closes
-    /// when the run is done. Cancel asks the engine to stop; the settings are still saved.
+    /// when the run is done (a test run stays open). Cancel asks the engine to stop; the settings
+    /// are still saved.
     /// </summary>
     public class VerboseRunDialog : Form
     {
@@ -101,7 +102,17 @@ namespace RalteVia
             {
                 throw new InvalidOperationException("The follow engine failed", e.Error);
             }
-            Close();
+
+            // A test run stays open so its decisions can be read.
+            if (_testMode)
+            {
+                buttonCancel.Enabled = true;
+                buttonCancel.Text = "Close";
+            }
+            else
+            {
+                Close();
+            }
         }
 
         private void buttonCancel_Click(object sender, EventArgs e)

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Diagnostics;
 
 namespace Renterix.Utils
@@ -7,9 +8,19 @@ namespace Renterix.Utils
     /// </summary>
     public static class DefaultBrowser
     {
+        /// <summary>
+        /// The shell opens the URL; where it can't (Mono on Linux), the desktop's xdg-open does.
+        /// </summary>
         public static void OpenUrl(string url)
         {
-            Process.Start(url);
+            try
+            {
+                Process.Start(url);
+            }
+            catch (Win32Exception)
+            {
+                Process.Start("xdg-open", "\"" + url + "\"");
+            }
         }
     }
 }
