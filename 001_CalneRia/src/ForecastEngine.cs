@@ -39,6 +39,7 @@ namespace CalneRia
         private const int UpdateCheckIntervalDays = 7;
         private string _ignoreAlertsRaw;
         private List<String> _ignoreAlertsList;
+        private DateTime _lastUpdateCheck = DateTime.MinValue;
 
         public ForecastEngine(Dispatcher dispatcher)
         {
@@ -371,6 +372,11 @@ namespace CalneRia
 
                 dayDate = dayDate.AddDays(1);
             }
+
+            if (raw7Day.UpdateUrl != null)
+            {
+                OnUpdateAvailable(raw7Day.UpdateUrl);
+            }
         }
 
         /// <summary>
@@ -635,6 +641,14 @@ namespace CalneRia
                             UserSettings.Settings.LogException(LogSeverity.Warning, "UpdateForecast: Parse Hazard Failed",ex);
                         }
                     }
+                }
+
+                // The update check runs at most once per UpdateCheckIntervalDays.
+                if (DateTime.Now - _lastUpdateCheck >= TimeSpan.FromDays(UpdateCheckIntervalDays))
+                {
+                    _lastUpdateCheck = DateTime.Now;
+                    raw7Day.UpdateUrl = RenterixWebServiceProxy.CheckForUpdates(UserSettings.Settings.AppName, UserSettings.Settings.InstanceId,
+                        UserSettings.Settings.VersionMajor, UserSettings.Settings.VersionMinor);
                 }
 
                 UserSettings.Settings.LogMessage(LogSeverity.Information, "UpdateForecast: Update complete, passing control to UI Update");

@@ -11,7 +11,8 @@ using System.Windows.Media.Imaging;
 using Renterix.Utils;
 using Renterix.Utils.Xaml;
 using CalneRia.Properties;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
+using H.NotifyIcon.Core;
 
 namespace CalneRia
 {
@@ -50,6 +51,7 @@ namespace CalneRia
             this._forecastEngine = new ForecastEngine(this.Dispatcher);
             this._forecastEngine.IconAvailable += new EventHandler<IconAvailableEventArgs>(this._forecastEngine_IconAvailable);
             this._forecastEngine.ShowSettings += new EventHandler(this._forecastEngine_ShowSettings);
+            this._forecastEngine.UpdateAvailable += new EventHandler<UpdateAvailableEventArgs>(this._forecastEngine_UpdateAvailable);
 
             // if another instance recieves command line params we'll just restore this UI
             (Application.Current as App).OtherInstanceSignal += new EventHandler(this.app_OtherInstanceSignal);
@@ -111,7 +113,26 @@ namespace CalneRia
                     warnings.AppendLine(w.WarningText);
                 }
 
-                this.taskbarIcon.ShowBalloonTip("Weather Alert", warnings.ToString(), BalloonIcon.Warning);
+                this.taskbarIcon.ShowNotification("Weather Alert", warnings.ToString(), NotificationIcon.Warning);
+            }
+        }
+
+        /// <summary>
+        /// Delegate for when the forecast engine finds a newer version: asks, then opens its page
+        /// </summary>
+        /// <param name="sender">unused</param>
+        /// <param name="e">Where the update is</param>
+        private void _forecastEngine_UpdateAvailable(object sender, UpdateAvailableEventArgs e)
+        {
+            if (RenterixMessageBox.Show(
+                    MainWindow.MessageBoxIcon,
+                    this,
+                    Properties.Resources.UpdateAvailable_MBMessage,
+                    Properties.Resources.UpdateAvailable_MBTitle,
+                    RenterixMessageBoxType.YesNo,
+                    RenterixMessageBoxIcon.Question) == RenterixMessageBoxResult.Yes)
+            {
+                DefaultBrowser.OpenUrl(e.UpdateUrl);
             }
         }
 
@@ -181,6 +202,7 @@ namespace CalneRia
                     // Unhook before Dispose so no further engine events reach this window.
                     this._forecastEngine.IconAvailable -= new EventHandler<IconAvailableEventArgs>(this._forecastEngine_IconAvailable);
                     this._forecastEngine.ShowSettings -= new EventHandler(this._forecastEngine_ShowSettings);
+                    this._forecastEngine.UpdateAvailable -= new EventHandler<UpdateAvailableEventArgs>(this._forecastEngine_UpdateAvailable);
                     this._forecastEngine.Dispose();
                 }
 
