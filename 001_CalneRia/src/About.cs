@@ -229,12 +229,12 @@ namespace CalneRia
 		{
 			// Opens the address in the default browser; the link text is not read, so both must
 			// change together.
-			System.Diagnostics.Process.Start("http://www.renterix.example/");
+			Renterix.Utils.DefaultBrowser.OpenUrl("http://www.renterix.example/");
 		}
 
 		private void linkLabel1_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
-			System.Diagnostics.Process.Start("http://weather.gov/");
+			Renterix.Utils.DefaultBrowser.OpenUrl("http://weather.gov/");
 		}
 	}
 }

@@ -361,8 +361,10 @@ namespace CalneRia
         /// <param name="e">arguments from the event fired</param>
         private void mnuExit_Click(object sender, System.EventArgs e)
         {
-            // Closing the main form ends Application.Run and the program.
+            // Closing the main form ends Application.Run and the program. Mono ignores Close on a
+            // hidden form, so the message loop is also ended directly.
             Close();
+            Application.Exit();
         }
 
         /// <summary>
@@ -388,7 +390,7 @@ namespace CalneRia
         /// <param name="e">arguments from the event fired</param>
         private void mnuWeb_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.renterix.example/");
+            Renterix.Utils.DefaultBrowser.OpenUrl("http://www.renterix.example/");
         }
 
         /// <summary>
@@ -1244,7 +1246,7 @@ namespace CalneRia
                             if (DialogResult.OK == dlg.ShowDialog(this))
                             {
                                 // The browser opens only if the user confirms the upgrade dialog.
-                                Process.Start("http://www.renterix.example/link/?link=8002");
+                                Renterix.Utils.DefaultBrowser.OpenUrl("http://www.renterix.example/link/?link=8002");
                             }
                         }
                     }
