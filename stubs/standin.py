@@ -390,7 +390,7 @@ def weather_gov(req, path, params):
         return '<?xml version="1.0"?>\n<dwml version="1.0"><latLonList>%s</latLonList></dwml>' % " ".join(
             "%s,%s" % (pl["lat"], pl["lon"]) for pl in found)
     if path.endswith("SOAP_server/ndfdXMLserver.php"):
-        return "NDFD XML SOAP server"
+        return "NDFD XML SOAP server at %s" % req.url
     if path.endswith("ndfdSOAPclientByDay.php"):
         return weather_doc(*place_for(params), twelve_hourly=False)
     if path.endswith("ndfdBrowserClientByDay.php"):
