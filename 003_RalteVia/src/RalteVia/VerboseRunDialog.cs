@@ -97,10 +97,13 @@ namespace RalteVia
 
         private void _worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // An error in the engine goes on to the program's unhandled exception dialog.
+            // An error that stopped the engine is shown before the window closes.
             if (e.Error != null)
             {
-                throw new InvalidOperationException("The follow engine failed", e.Error);
+                using (UnhandledExceptionDialog dialog = new UnhandledExceptionDialog(e.Error))
+                {
+                    dialog.ShowDialog(this);
+                }
             }
 
             // A test run stays open so its decisions can be read.
