@@ -38,9 +38,7 @@ def load_state(path):
     with open(path) as f:
         STATE = json.load(f)
     TOKENS.clear()
-    for u in STATE["twitter"]["users"]:
-        if u.get("token"):
-            TOKENS[u["token"]] = {"secret": u["token_secret"], "user": u["id"]}
+    load_tokens_from_state()
 
 
 # ---------------------------------------------------------------- certificates

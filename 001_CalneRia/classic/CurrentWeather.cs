@@ -16,16 +16,15 @@ namespace CalneRia
 		{
 			Summary = "";
 			IconPath = "";
-			WindDirection = "";
 		}
 
 		public int Temp { get; set; }
 
 		public int PrecipitationChance { get; set; }
 
-		public int WindSpeed { get; private set; }
+		private int windSpeed;
 
-		public string WindDirection { get; private set; }
+		private string windDirection = "";
 
 		public string Summary { get; set; }
 
@@ -39,7 +38,7 @@ namespace CalneRia
 		/// </summary>
 		public void SetWindSpeedFromKnots(int knots)
 		{
-			WindSpeed = (int)System.Math.Round(knots * 1.15077945);
+			windSpeed = (int)System.Math.Round(knots * 1.15077945);
 		}
 
 		/// <summary>
@@ -47,7 +46,7 @@ namespace CalneRia
 		/// </summary>
 		public void SetWindDirectionFromDegrees(int degrees)
 		{
-			WindDirection = Directions[(((int)System.Math.Round(degrees / 45.0)) % 8 + 8) % 8];
+			windDirection = Directions[(((int)System.Math.Round(degrees / 45.0)) % 8 + 8) % 8];
 		}
 
 		/// <summary>
@@ -55,7 +54,7 @@ namespace CalneRia
 		/// </summary>
 		public override string ToString()
 		{
-			string text = Temp + "° " + PrecipitationChance + "% " + WindSpeed + "mph " + WindDirection + " " + Summary;
+			string text = Temp + "° " + PrecipitationChance + "% " + windSpeed + "mph " + windDirection + " " + Summary;
 			return text.Length > MaxTextLength ? text.Substring(0, MaxTextLength) : text.TrimEnd();
 		}
 	}
