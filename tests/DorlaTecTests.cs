@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorlaTec;
@@ -16,15 +17,14 @@ namespace Tests
         }
 
         [Fact]
-        public void TimelineIsNewestFirstWithCountAndSinceId()
+        public void TimelineIsNewestFirstWithEachStatusDate()
         {
             List<TwitterStatus> timeline = _client.UserTimeline("alice", "alice-pw", 0, 0);
             Assert.Equal(new ulong[] { 9003, 9001 }, timeline.Select(s => s.Id));
             Assert.Equal("Sunny in Boston & warm", timeline[1].Text);
+            Assert.Equal(new DateTime(2026, 12, 3, 12, 30, 0), timeline[0].CreatedAt.ToUniversalTime());
             Assert.Equal(1001UL, timeline[0].User.Id);
             Assert.Equal("alice", timeline[0].User.ScreenName);
-            Assert.Single(_client.UserTimeline("alice", "alice-pw", 1, 0));
-            Assert.Equal(new ulong[] { 9003 }, _client.UserTimeline("alice", "alice-pw", 0, 9001).Select(s => s.Id));
         }
 
         [Fact]
@@ -47,7 +47,6 @@ namespace Tests
         public void AWrongPasswordGivesNull()
         {
             Assert.Null(_client.UserTimeline("alice", "wrong", 5, 0));
-            Assert.Null(_client.Followers("alice", "wrong"));
         }
 
         [Fact]

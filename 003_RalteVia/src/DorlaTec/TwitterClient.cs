@@ -358,10 +358,11 @@ namespace DorlaTec
 
                             break;
 
-                        // created_at is not routed by first, so the status date and the user date
-                        // both land in createdAt. Whichever is read last before the closing tag
-                        // wins.
+                        // created_at is routed by first, as id is: only the status's own date
+                        // lands in createdAt, the date of its user is skipped.
                         case "created_at":
+                            if (first)
+                                break;
                             try
                             {
                                 createdAtString = reader.ReadString();

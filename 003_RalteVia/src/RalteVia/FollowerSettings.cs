@@ -18,7 +18,6 @@ namespace RalteVia
         private Button buttonDelete;
         private Label labelCandidates;
         private CheckedListBox checkedListBoxCandidates;
-        private Button buttonAuthorizeAll;
         private CheckBox checkBoxEnableKlout;
         private Button buttonTest;
         private Button buttonOK;
@@ -43,7 +42,6 @@ namespace RalteVia
             this.buttonDelete = new Button();
             this.labelCandidates = new Label();
             this.checkedListBoxCandidates = new CheckedListBox();
-            this.buttonAuthorizeAll = new Button();
             this.checkBoxEnableKlout = new CheckBox();
             this.buttonTest = new Button();
             this.buttonOK = new Button();
@@ -77,10 +75,6 @@ namespace RalteVia
             this.checkedListBoxCandidates.Name = "checkedListBoxCandidates";
             this.checkedListBoxCandidates.Size = new Size(300, 120);
             this.checkedListBoxCandidates.ItemCheck += new ItemCheckEventHandler(this.checkedListBoxCandidates_ItemCheck);
-            this.buttonAuthorizeAll.Location = new Point(320, 181);
-            this.buttonAuthorizeAll.Size = new Size(90, 23);
-            this.buttonAuthorizeAll.Text = "Authorize All";
-            this.buttonAuthorizeAll.Click += new EventHandler(this.buttonAuthorizeAll_Click);
             this.checkBoxEnableKlout.Location = new Point(12, 311);
             this.checkBoxEnableKlout.Size = new Size(200, 20);
             this.checkBoxEnableKlout.Text = "Enable Klout rules";
@@ -97,11 +91,12 @@ namespace RalteVia
             this.buttonCancel.Location = new Point(335, 341);
             this.buttonCancel.Size = new Size(75, 23);
             this.buttonCancel.Text = "Cancel";
+            this.buttonCancel.Click += new EventHandler(this.buttonCancel_Click);
             this.AcceptButton = this.buttonOK;
             this.CancelButton = this.buttonCancel;
             this.ClientSize = new Size(422, 376);
             this.Controls.AddRange(new Control[] { this.labelAccounts, this.listBoxAccounts, this.buttonAdd, this.buttonEdit, this.buttonDelete,
-                this.labelCandidates, this.checkedListBoxCandidates, this.buttonAuthorizeAll, this.checkBoxEnableKlout, this.buttonTest,
+                this.labelCandidates, this.checkedListBoxCandidates, this.checkBoxEnableKlout, this.buttonTest,
                 this.buttonOK, this.buttonCancel });
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
@@ -138,7 +133,7 @@ namespace RalteVia
         private void PopulateCandidates()
         {
             UserAccount account = SelectedAccount;
-            buttonEdit.Enabled = buttonDelete.Enabled = buttonAuthorizeAll.Enabled = account != null;
+            buttonEdit.Enabled = buttonDelete.Enabled = account != null;
             checkedListBoxCandidates.BeginUpdate();
             checkedListBoxCandidates.Items.Clear();
             if (account != null)
@@ -213,15 +208,15 @@ namespace RalteVia
         private void checkedListBoxCandidates_ItemCheck(object sender, ItemCheckEventArgs e)
         {
             ((RemoveCandidate)checkedListBoxCandidates.Items[e.Index]).UserAuthorized = e.NewValue == CheckState.Checked;
-            BeginInvoke(new MethodInvoker(delegate { listBoxAccounts.Items[listBoxAccounts.SelectedIndex] = SelectedAccount; }));
+            BeginInvoke(new MethodInvoker(this.RefreshSelectedAccount));
         }
 
-        private void buttonAuthorizeAll_Click(object sender, EventArgs e)
+        /// <summary>
+        /// Puts the selected account back in its place so the list shows its new text.
+        /// </summary>
+        private void RefreshSelectedAccount()
         {
-            for (int i = 0; i < checkedListBoxCandidates.Items.Count; i++)
-            {
-                checkedListBoxCandidates.SetItemChecked(i, true);
-            }
+            listBoxAccounts.Items[listBoxAccounts.SelectedIndex] = SelectedAccount;
         }
 
         private void checkBoxEnableKlout_CheckedChanged(object sender, EventArgs e)
@@ -242,6 +237,12 @@ namespace RalteVia
         {
             UserSettings.Settings.Save();
             DialogResult = DialogResult.OK;
+            Close();
+        }
+
+        private void buttonCancel_Click(object sender, EventArgs e)
+        {
+            DialogResult = DialogResult.Cancel;
             Close();
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using Renterix.Utils;
@@ -80,18 +79,33 @@ namespace RalteVia
             writer.WriteElementString(ElementEnableKlout, _enableKlout.ToString(CultureInfo.InvariantCulture));
             foreach (UserAccount a in _accountDictionary.Values)
             {
-                new XElement(ElementAccount,
+                XElement account = new XElement(ElementAccount,
                     new XElement("Username", a.Username), new XElement("At", a.At), new XElement("Ats", a.Ats),
                     new XElement("AutoFollow", a.AutoFollow), new XElement("AutoRemove", a.AutoRemove),
                     new XElement("RemoveAfterDays", a.RemoveAfterDays), new XElement("FollowLimit", a.FollowLimit),
                     new XElement("RemoveLimit", a.RemoveLimit), new XElement("IdsUpgraded", a.IdsUpgraded),
                     new XElement("UseKloutForFollow", a.UseKloutForFollow), new XElement("UseKloutForRemove", a.UseKloutForRemove),
-                    new XElement("KloutFollowThreshold", a.KloutFollowThreshold), new XElement("KloutRemoveThreshold", a.KloutRemoveThreshold),
-                    a.AutoFollowExceptions.Select(e => new XElement("AutoFollowException", new XAttribute("Username", e.Username ?? ""), new XAttribute("Id", e.Id ?? ""))),
-                    a.AutoRemoveExceptions.Select(e => new XElement("AutoRemoveException", new XAttribute("Username", e.Username ?? ""), new XAttribute("Id", e.Id ?? ""))),
-                    a.Lists.Select(l => new XElement("List", new XAttribute("Name", l.ListName ?? ""), new XAttribute("Id", l.ListId ?? ""), new XAttribute("RemoveException", l.ListIsRemoveException))),
-                    a.RemoveCandidates.Select(c => new XElement("RemoveCandidate", new XAttribute("Username", c.Username ?? ""), new XAttribute("Id", c.Id ?? ""),
-                        new XAttribute("Added", c.Added), new XAttribute("UserAuthorized", c.UserAuthorized)))).WriteTo(writer);
+                    new XElement("KloutFollowThreshold", a.KloutFollowThreshold), new XElement("KloutRemoveThreshold", a.KloutRemoveThreshold));
+                AddExceptions(account, "AutoFollowException", a.AutoFollowExceptions);
+                AddExceptions(account, "AutoRemoveException", a.AutoRemoveExceptions);
+                foreach (ListInfo l in a.Lists)
+                {
+                    account.Add(new XElement("List", new XAttribute("Name", l.ListName ?? ""), new XAttribute("Id", l.ListId ?? ""), new XAttribute("RemoveException", l.ListIsRemoveException)));
+                }
+                foreach (RemoveCandidate c in a.RemoveCandidates)
+                {
+                    account.Add(new XElement("RemoveCandidate", new XAttribute("Username", c.Username ?? ""), new XAttribute("Id", c.Id ?? ""),
+                        new XAttribute("Added", c.Added), new XAttribute("UserAuthorized", c.UserAuthorized)));
+                }
+                account.WriteTo(writer);
+            }
+        }
+
+        private static void AddExceptions(XElement account, string name, List<AccountInfo> exceptions)
+        {
+            foreach (AccountInfo e in exceptions)
+            {
+                account.Add(new XElement(name, new XAttribute("Username", e.Username ?? ""), new XAttribute("Id", e.Id ?? "")));
             }
         }
 
@@ -101,12 +115,26 @@ namespace RalteVia
                 (bool)e.Element("AutoFollow"), (bool)e.Element("AutoRemove"), (int)e.Element("RemoveAfterDays"), (int)e.Element("FollowLimit"),
                 (int)e.Element("RemoveLimit"), (bool)e.Element("IdsUpgraded"), (bool)e.Element("UseKloutForFollow"), (bool)e.Element("UseKloutForRemove"),
                 (double)e.Element("KloutFollowThreshold"), (double)e.Element("KloutRemoveThreshold"));
-            a.AutoFollowExceptions.AddRange(e.Elements("AutoFollowException").Select(x => new AccountInfo(Text(x, "Username"), Text(x, "Id"))));
-            a.AutoRemoveExceptions.AddRange(e.Elements("AutoRemoveException").Select(x => new AccountInfo(Text(x, "Username"), Text(x, "Id"))));
-            a.Lists.AddRange(e.Elements("List").Select(x => new ListInfo(Text(x, "Name"), Text(x, "Id"), (bool)x.Attribute("RemoveException"))));
-            a.RemoveCandidates.AddRange(e.Elements("RemoveCandidate").Select(x => new RemoveCandidate(Text(x, "Username"),
-                (DateTime)x.Attribute("Added"), (bool)x.Attribute("UserAuthorized"), Text(x, "Id"))));
+            ParseExceptions(e, "AutoFollowException", a.AutoFollowExceptions);
+            ParseExceptions(e, "AutoRemoveException", a.AutoRemoveExceptions);
+            foreach (XElement x in e.Elements("List"))
+            {
+                a.Lists.Add(new ListInfo(Text(x, "Name"), Text(x, "Id"), (bool)x.Attribute("RemoveException")));
+            }
+            foreach (XElement x in e.Elements("RemoveCandidate"))
+            {
+                a.RemoveCandidates.Add(new RemoveCandidate(Text(x, "Username"),
+                    (DateTime)x.Attribute("Added"), (bool)x.Attribute("UserAuthorized"), Text(x, "Id")));
+            }
             return a;
+        }
+
+        private static void ParseExceptions(XElement account, string name, List<AccountInfo> exceptions)
+        {
+            foreach (XElement x in account.Elements(name))
+            {
+                exceptions.Add(new AccountInfo(Text(x, "Username"), Text(x, "Id")));
+            }
         }
 
         /// <summary>

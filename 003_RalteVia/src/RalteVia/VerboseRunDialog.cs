@@ -6,9 +6,9 @@ using System.Windows.Forms;
 namespace RalteVia
 {
     /// <summary>
-    /// Runs the follow engine on a background worker, shows each log line as it arrives and closes
-    /// when the run is done (a test run stays open). Cancel asks the engine to stop; the settings
-    /// are still saved.
+    /// Runs the follow engine on a background worker, shows each log line as it arrives and stays
+    /// open when the run is done, so the log can be read, until Close. Cancel asks the engine to
+    /// stop; the settings are still saved.
     /// </summary>
     public class VerboseRunDialog : Form
     {
@@ -97,25 +97,19 @@ namespace RalteVia
 
         private void _worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // An error that stopped the engine is shown before the window closes.
+            // An error that stopped the engine is shown before the window closes, as the dialog says.
             if (e.Error != null)
             {
                 using (UnhandledExceptionDialog dialog = new UnhandledExceptionDialog(e.Error))
                 {
                     dialog.ShowDialog(this);
                 }
+                Close();
+                return;
             }
 
-            // A test run stays open so its decisions can be read.
-            if (_testMode)
-            {
-                buttonCancel.Enabled = true;
-                buttonCancel.Text = "Close";
-            }
-            else
-            {
-                Close();
-            }
+            buttonCancel.Enabled = true;
+            buttonCancel.Text = "Close";
         }
 
         private void buttonCancel_Click(object sender, EventArgs e)

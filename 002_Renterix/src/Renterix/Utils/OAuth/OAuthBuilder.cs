@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -43,8 +42,13 @@ namespace Renterix.Utils.OAuth
         /// </summary>
         public string EncodeNonOAuthParameters()
         {
-            return string.Join("&", _parameters.Where(p => !p.Key.StartsWith(OAuthPrefix, StringComparison.Ordinal))
-                .Select(p => Encode(p.Key) + "=" + Encode(p.Value)).ToArray());
+            var encoded = new List<string>();
+            foreach (KeyValuePair<string, string> p in _parameters)
+            {
+                if (!p.Key.StartsWith(OAuthPrefix, StringComparison.Ordinal))
+                    encoded.Add(Encode(p.Key) + "=" + Encode(p.Value));
+            }
+            return string.Join("&", encoded.ToArray());
         }
 
         /// <summary>
@@ -71,13 +75,30 @@ namespace Renterix.Utils.OAuth
             oauth.Add(new KeyValuePair<string, string>("oauth_timestamp", timestamp));
             if (!string.IsNullOrEmpty(token))
                 oauth.Add(new KeyValuePair<string, string>("oauth_token", token));
-            oauth.AddRange(_parameters.Where(p => p.Key.StartsWith(OAuthPrefix, StringComparison.Ordinal)));
+            foreach (KeyValuePair<string, string> p in _parameters)
+            {
+                if (p.Key.StartsWith(OAuthPrefix, StringComparison.Ordinal))
+                    oauth.Add(p);
+            }
 
             // Signature base string: method, base URL and the sorted, encoded parameters.
-            string normalized = string.Join("&", oauth.Concat(_parameters.Where(p => !p.Key.StartsWith(OAuthPrefix, StringComparison.Ordinal)))
-                .Select(p => new KeyValuePair<string, string>(Encode(p.Key), Encode(p.Value)))
-                .OrderBy(p => p.Key, StringComparer.Ordinal).ThenBy(p => p.Value, StringComparer.Ordinal)
-                .Select(p => p.Key + "=" + p.Value).ToArray());
+            var encoded = new List<KeyValuePair<string, string>>();
+            foreach (KeyValuePair<string, string> p in oauth)
+            {
+                encoded.Add(new KeyValuePair<string, string>(Encode(p.Key), Encode(p.Value)));
+            }
+            foreach (KeyValuePair<string, string> p in _parameters)
+            {
+                if (!p.Key.StartsWith(OAuthPrefix, StringComparison.Ordinal))
+                    encoded.Add(new KeyValuePair<string, string>(Encode(p.Key), Encode(p.Value)));
+            }
+            encoded.Sort(new Comparison<KeyValuePair<string, string>>(CompareParameters));
+            var pairs = new List<string>();
+            foreach (KeyValuePair<string, string> p in encoded)
+            {
+                pairs.Add(p.Key + "=" + p.Value);
+            }
+            string normalized = string.Join("&", pairs.ToArray());
             string baseString = _method + "&" + Encode(NormalizeUrl(_url)) + "&" + Encode(normalized);
             string key = Encode(consumerSecret) + "&" + Encode(tokenSecret ?? string.Empty);
 
@@ -91,8 +112,22 @@ namespace Renterix.Utils.OAuth
             var header = new StringBuilder("OAuth ");
             if (!string.IsNullOrEmpty(realm))
                 header.AppendFormat(CultureInfo.InvariantCulture, "realm=\"{0}\", ", Encode(realm));
-            header.Append(string.Join(", ", oauth.Select(p => Encode(p.Key) + "=\"" + Encode(p.Value) + "\"").ToArray()));
+            var fields = new List<string>();
+            foreach (KeyValuePair<string, string> p in oauth)
+            {
+                fields.Add(Encode(p.Key) + "=\"" + Encode(p.Value) + "\"");
+            }
+            header.Append(string.Join(", ", fields.ToArray()));
             return header.ToString();
+        }
+
+        /// <summary>
+        /// Orders encoded parameters by name, then by value, comparing bytes (RFC 5849 3.4.1.3.2).
+        /// </summary>
+        private static int CompareParameters(KeyValuePair<string, string> x, KeyValuePair<string, string> y)
+        {
+            int result = string.CompareOrdinal(x.Key, y.Key);
+            return result != 0 ? result : string.CompareOrdinal(x.Value, y.Value);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -52,28 +53,32 @@ namespace Renterix.Utils.Xaml
 
             StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             Button ok = new Button { Content = "OK", MinWidth = 75, Margin = new Thickness(2), IsDefault = true };
-            ok.Click += (sender, e) =>
-            {
-                _settings.ProxyPassword = _password.Password;
-                _settings.Save();
-                DialogResult = true;
-            };
+            ok.Click += new RoutedEventHandler(this.ok_Click);
             Button cancel = new Button { Content = "Cancel", MinWidth = 75, Margin = new Thickness(2), IsCancel = true };
             buttons.Children.Add(ok);
             buttons.Children.Add(cancel);
             Add(grid, buttons, 5, 1);
             Content = grid;
 
-            Closed += (sender, e) =>
+            Closed += new EventHandler(this.RenterixProxySettings_Closed);
+        }
+
+        private void ok_Click(object sender, RoutedEventArgs e)
+        {
+            _settings.ProxyPassword = _password.Password;
+            _settings.Save();
+            DialogResult = true;
+        }
+
+        private void RenterixProxySettings_Closed(object sender, EventArgs e)
+        {
+            if (DialogResult != true)
             {
-                if (DialogResult != true)
-                {
-                    _settings.ProxyEnabled = _enabled;
-                    _settings.ProxyHost = _host;
-                    _settings.ProxyPort = _port;
-                    _settings.ProxyUsername = _username;
-                }
-            };
+                _settings.ProxyEnabled = _enabled;
+                _settings.ProxyHost = _host;
+                _settings.ProxyPort = _port;
+                _settings.ProxyUsername = _username;
+            }
         }
 
         private static TextBox BoundTextBox(string path)
