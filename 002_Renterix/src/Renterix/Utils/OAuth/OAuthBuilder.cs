@@ -75,22 +75,19 @@ namespace Renterix.Utils.OAuth
             oauth.Add(new KeyValuePair<string, string>("oauth_timestamp", timestamp));
             if (!string.IsNullOrEmpty(token))
                 oauth.Add(new KeyValuePair<string, string>("oauth_token", token));
+
+            // Signature base string: method, base URL and the sorted, encoded parameters.
+            var encoded = new List<KeyValuePair<string, string>>();
             foreach (KeyValuePair<string, string> p in _parameters)
             {
                 if (p.Key.StartsWith(OAuthPrefix, StringComparison.Ordinal))
                     oauth.Add(p);
+                else
+                    encoded.Add(new KeyValuePair<string, string>(Encode(p.Key), Encode(p.Value)));
             }
-
-            // Signature base string: method, base URL and the sorted, encoded parameters.
-            var encoded = new List<KeyValuePair<string, string>>();
             foreach (KeyValuePair<string, string> p in oauth)
             {
                 encoded.Add(new KeyValuePair<string, string>(Encode(p.Key), Encode(p.Value)));
-            }
-            foreach (KeyValuePair<string, string> p in _parameters)
-            {
-                if (!p.Key.StartsWith(OAuthPrefix, StringComparison.Ordinal))
-                    encoded.Add(new KeyValuePair<string, string>(Encode(p.Key), Encode(p.Value)));
             }
             encoded.Sort(new Comparison<KeyValuePair<string, string>>(CompareParameters));
             var pairs = new List<string>();
