@@ -1,6 +1,11 @@
 using System;
+using System.Collections;
 using System.Globalization;
+using System.IO;
+using System.IO.IsolatedStorage;
 using System.Reflection;
+using System.Security.Policy;
+using System.Threading;
 using CalneRia;
 using Xunit;
 
@@ -39,14 +44,37 @@ namespace Tests
             return settings;
         }
 
+        /// <summary>The identity that keys a program's isolated storage, as the program's own calls get it.</summary>
+        private static Url UrlOf(Evidence evidence)
+        {
+            IEnumerator host = evidence.GetHostEnumerator();
+            while (host.MoveNext())
+                if (host.Current is Url)
+                    return (Url)host.Current;
+            return null;
+        }
+
         [Fact]
         public void TheForecastAndCurrentConditionsAreFetchedAndParsed()
         {
             using (var weather = new Weather())
             {
                 typeof(Weather).GetField("settings", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(weather, SettingsFor(2134, DateTime.Now));
-
-                Call(weather, "DoForecast");
+                // An empty cache file, as a failed download leaves, is fetched again; the
+                // coordinates go out with a dot on a system whose culture writes a comma.
+                IsolatedStorageFile store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly,
+                    UrlOf(AppDomain.CurrentDomain.Evidence), UrlOf(typeof(Weather).Assembly.Evidence));
+                new IsolatedStorageFileStream("ra60.png", FileMode.Create, store).Close();
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    Call(weather, "DoForecast");
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
 
                 Assert.True(Field<bool>(weather, "forecastGood"));
                 ForecastDay[] days = Field<ForecastDay[]>(weather, "forecastDays");
@@ -55,6 +83,8 @@ namespace Tests
                 Assert.Equal(new[] { 10, 60, 30, 5, 20, 50, 0 }, Array.ConvertAll(days, d => d.PrecipitationChance));
                 Assert.Equal("Rain Likely", days[1].Summary);
                 Assert.Equal("ra60.png", days[1].IconPath);
+                using (var cached = new IsolatedStorageFileStream("ra60.png", FileMode.Open, store))
+                    Assert.True(cached.Length > 0);
                 CurrentWeather current = Field<CurrentWeather>(weather, "currentWeather");
                 Assert.Equal("38° 15% 12mph SW Partly Cloudy", current.ToString());
                 Assert.Equal("sct.png", current.IconPath);

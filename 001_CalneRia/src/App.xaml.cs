@@ -80,8 +80,9 @@ namespace CalneRia
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             // ExceptionObject need not be an Exception; the cast then yields null and null is
-            // passed on.
-            this.ShowExceptionAndDie(e.ExceptionObject as Exception);
+            // passed on. The handler may run on a background thread, so the dialog and the
+            // shutdown are run on the UI thread.
+            this.Dispatcher.Invoke(new Action<Exception>(this.ShowExceptionAndDie), e.ExceptionObject as Exception);
         }
 
         /// <summary>

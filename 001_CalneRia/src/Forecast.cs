@@ -99,7 +99,8 @@ namespace CalneRia
       // Seven 75 px columns plus a 15 px border on each side: 7 × 75 + 2 × 15 = 555.
       Width = 555;
       // Measuring pass: lays out without drawing so the window height fits the tallest column.
-      maxHeight = DoPaint(CreateGraphics(), true);
+      using (Graphics measure = CreateGraphics())
+        maxHeight = DoPaint(measure, true);
       Height = maxHeight;
       Rectangle sr = Screen.PrimaryScreen.WorkingArea;
       // Bottom-right of the primary screen's working area, which leaves out the taskbar, inset by
@@ -156,6 +157,7 @@ namespace CalneRia
                 if ( l < 0 ) l = 0;
                 b = new SolidBrush(System.Drawing.Color.FromArgb(e, f, l));
                 g.FillRectangle(b, cR);
+                b.Dispose();
             }
           }
               
@@ -204,6 +206,7 @@ namespace CalneRia
                   + (WeatherColumnWidth * i + (WeatherColumnWidth - WeatherPicWidth) / 2),
                   curTop, WeatherPicWidth, WeatherPicHeight);
                 g.DrawImage(image, imageRectangle);
+                image.Dispose();
                 stream.Close();
             } catch {}
           }
@@ -264,9 +267,14 @@ namespace CalneRia
         // Clips the window to the rounded outline; the outer half of the 2 px border pen falls
         // outside this region.
         this.Region = new Region (myPath);
-        g.DrawPath(new System.Drawing.Pen(SystemBrushes.WindowText, 2), myPath);
+        using (System.Drawing.Pen pen = new System.Drawing.Pen(SystemBrushes.WindowText, 2))
+          g.DrawPath(pen, myPath);
+        myPath.Dispose();
       } catch {}
       
+      titleFont.Dispose();
+      font.Dispose();
+      format.Dispose();
       return maxYPosition;
     }
 

@@ -127,8 +127,8 @@ namespace CalneRia
                         // 0.
                         if (parts.Length == 2)
                         {
-                            double.TryParse(parts[0], out latitude);
-                            double.TryParse(parts[1], out longitude);
+                            double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out latitude);
+                            double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out longitude);
                         }
                     }
                 }
@@ -199,6 +199,7 @@ namespace CalneRia
                 var abort = new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback);
 
                 var thumbnail = (Bitmap)img.GetThumbnailImage(16, 16, abort, IntPtr.Zero);
+                img.Dispose();
 
                 if (warning)
                 {
@@ -224,6 +225,7 @@ namespace CalneRia
                     }
                 }
                 icon = System.Drawing.Icon.FromHandle(thumbnail.GetHicon());
+                thumbnail.Dispose();
             }
             catch (Exception ex)
             {

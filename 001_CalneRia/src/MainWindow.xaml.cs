@@ -148,8 +148,8 @@ namespace CalneRia
             this.WindowState = WindowState.Normal;
 
             // Coordinates are shown to four decimals, so 47.60621 displays as 47.6062.
-            this.textBoxLatitude.Text = UserSettings.Settings.Latitude.ToString("0.0000", CultureInfo.CurrentCulture);
-            this.textBoxLongitude.Text = UserSettings.Settings.Longitude.ToString("0.0000", CultureInfo.CurrentCulture);
+            this.textBoxLatitude.Text = UserSettings.Settings.Latitude.ToString("0.0000", CultureInfo.InvariantCulture);
+            this.textBoxLongitude.Text = UserSettings.Settings.Longitude.ToString("0.0000", CultureInfo.InvariantCulture);
             this.textBoxDescription.Text = UserSettings.Settings.Description;
             this.textBoxZip.Text = UserSettings.Settings.Zip;
         }

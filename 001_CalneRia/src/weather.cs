@@ -8,6 +8,7 @@ using System.IO;
 using System.Xml;
 using System.Drawing.Imaging;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace CalneRia
 {
@@ -362,9 +363,11 @@ namespace CalneRia
         private void mnuExit_Click(object sender, System.EventArgs e)
         {
             // Closing the main form ends Application.Run and the program. Mono ignores Close on a
-            // hidden form, so the message loop is also ended directly.
+            // hidden form, and its outer message loop keeps running when Exit is chosen while the
+            // forecast window is open, so the forms are closed and the process is ended directly.
             Close();
             Application.Exit();
+            Environment.Exit(0);
         }
 
         /// <summary>
@@ -520,8 +523,8 @@ namespace CalneRia
 
                         // do the XHTML first
                         url = "http://www.weather.gov/forecasts/xml/SOAP_server/ndfdSOAPclientByDay.php?"
-                            + "lat=" + zip.Latitude
-                            + "&lon=" + zip.Longitude
+                            + "lat=" + zip.Latitude.ToString(CultureInfo.InvariantCulture)
+                            + "&lon=" + zip.Longitude.ToString(CultureInfo.InvariantCulture)
                             + "&format=24+hourly"
                             + "&startDate=" + DateTime.Now.Year.ToString("0000") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Day.ToString("00")
                             + "&numDays=" + ForecastLength
@@ -546,8 +549,8 @@ namespace CalneRia
                         // Times go out as yyyy-MM-ddTHH:mm:ss with each colon sent as %3A. Year is
                         // padded to four digits and the other fields to two.
                         url = "http://www.weather.gov/forecasts/xml/SOAP_server/ndfdXMLclient.php?"
-                            + "lat=" + zip.Latitude
-                            + "&lon=" + zip.Longitude
+                            + "lat=" + zip.Latitude.ToString(CultureInfo.InvariantCulture)
+                            + "&lon=" + zip.Longitude.ToString(CultureInfo.InvariantCulture)
                             + "&product=time-series"
                             + "&begin=" + now.Year.ToString("0000") + "-" + now.Month.ToString("00") + "-" + now.Day.ToString("00") + "T" + now.Hour.ToString("00") + "%3A" + now.Minute.ToString("00") + "%3A" + now.Second.ToString("00")
                             + "&end=" + future.Year.ToString("0000") + "-" + future.Month.ToString("00") + "-" + future.Day.ToString("00") + "T" + future.Hour.ToString("00") + "%3A" + future.Minute.ToString("00") + "%3A" + future.Second.ToString("00")
@@ -655,6 +658,8 @@ namespace CalneRia
                     Icon icon = Icon.FromHandle(hicon);
 
                     notifyIcon.Icon = icon;
+                    bitmap.Dispose();
+                    image.Dispose();
                     stream.Close();
                 }
                 else
@@ -666,9 +671,8 @@ namespace CalneRia
                     else
                     {
                         notifyIcon.Text = "Update failed at " + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString();
-                        // The file name is relative, so it resolves against the process's current
-                        // directory.
-                        notifyIcon.Icon = new Icon("Main.ico");
+                        // Main.ico lies in the program's folder, whatever the current directory.
+                        notifyIcon.Icon = new Icon(Path.Combine(Application.StartupPath, "Main.ico"));
                     }
                 }
             }
@@ -1060,19 +1064,25 @@ namespace CalneRia
 
             try
             {
-                // Opening with FileMode.Open is the cache test. Only FileNotFoundException
-                // triggers a download; other errors reach the caller's catch.
+                // Opening with FileMode.Open is the cache test; an empty file counts as missing.
+                // Only FileNotFoundException triggers a download; other errors reach the caller's
+                // catch.
                 IsolatedStorageFileStream isos = new IsolatedStorageFileStream(imgName, FileMode.Open);
+                long length = isos.Length;
                 isos.Close();
+                if (length == 0)
+                    throw new FileNotFoundException();
                 local = imgName;
             }
             catch (FileNotFoundException)
             {
+                IsolatedStorageFileStream isos = null;
+                HttpWebResponse response = null;
                 try
                 {
-                    IsolatedStorageFileStream isos = new IsolatedStorageFileStream(imgName, FileMode.Create);
+                    isos = new IsolatedStorageFileStream(imgName, FileMode.Create);
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(imgUrl);
-                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                    response = (HttpWebResponse)request.GetResponse();
 
                     Stream stream = response.GetResponseStream();
 
@@ -1097,6 +1107,10 @@ namespace CalneRia
                 catch
                 {
                     local = "";
+                    if (response != null)
+                        response.Close();
+                    if (isos != null)
+                        isos.Close();
                 }
             }
 
@@ -1205,6 +1219,7 @@ namespace CalneRia
                     {
                         bRetVal = true;
                     }
+                    sr.Close();
                     stream.Close();
                 }
                 catch

@@ -155,7 +155,7 @@ namespace DorlaTec
 
         }
 
-        public void RemoveFriend(string username, string password, string handle)
+        public bool RemoveFriend(string username, string password, string handle)
         {          
             
             try
@@ -167,18 +167,19 @@ namespace DorlaTec
     
                 
                 string url = string.Format("https://twitter.com/friendships/destroy/{0}.xml", handle);
-                // UploadString with an empty body sends a POST. Errors are swallowed, so the
-                // caller cannot tell whether the follow state changed.
+                // UploadString with an empty body sends a POST. Errors are swallowed and give
+                // false, so the caller can tell whether the follow state changed.
                 request.UploadString(url, string.Empty);
-              
+                return true;
             }
             catch (Exception ex)
             {
-                // ignore
+                // reported as false
+                return false;
             }
         }
 
-        public void AddFriend(string username, string password, string handle)
+        public bool AddFriend(string username, string password, string handle)
         {   
                
             
@@ -191,14 +192,15 @@ namespace DorlaTec
     
                 
                 string url = string.Format("https://twitter.com/friendships/create/{0}.xml", handle);
-                // Sent as a POST with an empty body. Errors are swallowed here too, so success is
-                // not reported.
+                // Sent as a POST with an empty body. Errors are swallowed here too and give
+                // false.
                 request.UploadString(url, string.Empty);
-              
+                return true;
             }
             catch (Exception ex)
             {
-                // ignore
+                // reported as false
+                return false;
             }
         }
 

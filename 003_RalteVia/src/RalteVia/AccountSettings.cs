@@ -358,9 +358,9 @@ namespace RalteVia
                 List<TwitterList> lists = client.Lists(_userAccount.Username);
                 UpdateAccountListsFromTwitterLists(lists);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                ;
+                MessageBox.Show(this, "The lists could not be refreshed: " + ex.Message, "RalteVia", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             finally
             {

@@ -16,7 +16,7 @@ namespace RalteVia
       {
         Application.SetCompatibleTextRenderingDefault(false);
         // Errors thrown on the UI thread go to the ThreadException handler that is attached below.
-        Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);
+        Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
         if (OSFeature.Feature.IsPresent(OSFeature.Themes))
         {
           Application.EnableVisualStyles();
@@ -115,7 +115,7 @@ namespace RalteVia
 				{
 					// Only the first faulting thread in this process shows the dialog; any other
 					// thread that faults blocks on the mutex until the dialog is closed and the
-					// mutex is released when disposed.
+					// mutex is released.
 					if (mutex.WaitOne(1))
 					{
 						using (UnhandledExceptionDialog excDlg = new UnhandledExceptionDialog(ex))
@@ -126,6 +126,7 @@ namespace RalteVia
 					}
 					else
 						mutex.WaitOne();
+					mutex.ReleaseMutex();
 				}
 			}
 			finally

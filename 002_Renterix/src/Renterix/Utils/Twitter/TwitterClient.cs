@@ -1008,10 +1008,9 @@ namespace Renterix.Utils.Twitter {
 
                     try {
                         // These headers are read from every successful response, so the wait logic
-                        // always uses the most recent quota. A missing header makes
-                        // Convert.ToInt32(null) return 0, which marks the quota as used up. A
-                        // non-numeric value throws instead and is caught below.
-                        _remainingApiCalls = Convert.ToInt32(retval.Headers[XRateLimitRemaining], CultureInfo.InvariantCulture);
+                        // always uses the most recent quota. A missing or non-numeric header
+                        // throws and is caught below.
+                        _remainingApiCalls = int.Parse(retval.Headers[XRateLimitRemaining], CultureInfo.InvariantCulture);
                         // X-RateLimit-Reset holds seconds since the Unix epoch in UTC. It is
                         // turned into local time because every comparison uses DateTime.Now. For
                         // example, 1300000000 is 2011-03-13 07:06:40 UTC, then shifted to the
