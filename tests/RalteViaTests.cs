@@ -191,7 +191,7 @@ namespace Tests
             Assert.NotSame(alice, loaded);
             Assert.True(UserSettings.Settings.EnableKlout);
             Assert.Equal(new object[] { "alice", "1001-alicetoken", "alicesecret", true, true, 7, 1, 50, true, 12.5 },
-                new object[] { loaded.Username, loaded.At, loaded.Ats, loaded.AutoFollow, loaded.AutoRemove, loaded.RemoveAfterDays, loaded.FollowLimit, loaded.RemoveLimit, loaded.IdsUpgraded, loaded.KloutFollowThreshold });
+                new object[] { loaded.Username, loaded.AccessToken, loaded.AccessTokenSecret, loaded.AutoFollow, loaded.AutoRemove, loaded.RemoveAfterDays, loaded.FollowLimit, loaded.RemoveLimit, loaded.IdsUpgraded, loaded.KloutFollowThreshold });
             Assert.Equal("1004", loaded.AutoFollowExceptions.Single().Id);
             Assert.Null(loaded.AutoRemoveExceptions.Single().Id);
             Assert.True(loaded.Lists.Single().ListIsRemoveException);

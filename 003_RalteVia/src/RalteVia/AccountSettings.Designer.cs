@@ -44,7 +44,7 @@ namespace RalteVia
             this.labelFollowLimit = new System.Windows.Forms.Label();
             this.labelFollowExcept = new System.Windows.Forms.Label();
             this.checkBoxAutoFollow = new System.Windows.Forms.CheckBox();
-            this.groupBoxRemoveFules = new System.Windows.Forms.GroupBox();
+            this.groupBoxRemoveRules = new System.Windows.Forms.GroupBox();
             this.pictureBoxKloutRemove = new System.Windows.Forms.PictureBox();
             this.numericUpDownKloutRemoveThreshold = new System.Windows.Forms.NumericUpDown();
             this.numericUpDownRemoveLimit = new System.Windows.Forms.NumericUpDown();
@@ -69,7 +69,7 @@ namespace RalteVia
             ((System.ComponentModel.ISupportInitialize)(this.pictureBoxKloutFollow)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownKloutFollowThreshold)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownFollowLimit)).BeginInit();
-            this.groupBoxRemoveFules.SuspendLayout();
+            this.groupBoxRemoveRules.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBoxKloutRemove)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownKloutRemoveThreshold)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownRemoveLimit)).BeginInit();
@@ -261,32 +261,32 @@ namespace RalteVia
             this.checkBoxAutoFollow.UseVisualStyleBackColor = true;
             this.checkBoxAutoFollow.CheckedChanged += new System.EventHandler(this.checkBoxAutoFollow_CheckedChanged);
             // 
-            // groupBoxRemoveFules
+            // groupBoxRemoveRules
             // 
-            this.groupBoxRemoveFules.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            this.groupBoxRemoveRules.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.groupBoxRemoveFules.Controls.Add(this.numericUpDownKloutRemoveThreshold);
-            this.groupBoxRemoveFules.Controls.Add(this.pictureBoxKloutRemove);
-            this.groupBoxRemoveFules.Controls.Add(this.numericUpDownRemoveLimit);
-            this.groupBoxRemoveFules.Controls.Add(this.checkedListBoxLists);
-            this.groupBoxRemoveFules.Controls.Add(this.listBoxRemoveExceptions);
-            this.groupBoxRemoveFules.Controls.Add(this.numericUpDownAfter);
-            this.groupBoxRemoveFules.Controls.Add(this.checkBoxUseRemoveKlout);
-            this.groupBoxRemoveFules.Controls.Add(this.buttonRefreshRemoveExceptionLists);
-            this.groupBoxRemoveFules.Controls.Add(this.labelRemoveLimit);
-            this.groupBoxRemoveFules.Controls.Add(this.labelDays);
-            this.groupBoxRemoveFules.Controls.Add(this.labelAfter);
-            this.groupBoxRemoveFules.Controls.Add(this.buttonRemoveRemoveException);
-            this.groupBoxRemoveFules.Controls.Add(this.buttonAddRemoveException);
-            this.groupBoxRemoveFules.Controls.Add(this.labelRemoveExcept);
-            this.groupBoxRemoveFules.Controls.Add(this.checkBoxAutoRemove);
-            this.groupBoxRemoveFules.Location = new System.Drawing.Point(243, 78);
-            this.groupBoxRemoveFules.Name = "groupBoxRemoveFules";
-            this.groupBoxRemoveFules.Size = new System.Drawing.Size(225, 375);
-            this.groupBoxRemoveFules.TabIndex = 2;
-            this.groupBoxRemoveFules.TabStop = false;
-            this.groupBoxRemoveFules.Text = " Remove Rules ";
+            this.groupBoxRemoveRules.Controls.Add(this.numericUpDownKloutRemoveThreshold);
+            this.groupBoxRemoveRules.Controls.Add(this.pictureBoxKloutRemove);
+            this.groupBoxRemoveRules.Controls.Add(this.numericUpDownRemoveLimit);
+            this.groupBoxRemoveRules.Controls.Add(this.checkedListBoxLists);
+            this.groupBoxRemoveRules.Controls.Add(this.listBoxRemoveExceptions);
+            this.groupBoxRemoveRules.Controls.Add(this.numericUpDownAfter);
+            this.groupBoxRemoveRules.Controls.Add(this.checkBoxUseRemoveKlout);
+            this.groupBoxRemoveRules.Controls.Add(this.buttonRefreshRemoveExceptionLists);
+            this.groupBoxRemoveRules.Controls.Add(this.labelRemoveLimit);
+            this.groupBoxRemoveRules.Controls.Add(this.labelDays);
+            this.groupBoxRemoveRules.Controls.Add(this.labelAfter);
+            this.groupBoxRemoveRules.Controls.Add(this.buttonRemoveRemoveException);
+            this.groupBoxRemoveRules.Controls.Add(this.buttonAddRemoveException);
+            this.groupBoxRemoveRules.Controls.Add(this.labelRemoveExcept);
+            this.groupBoxRemoveRules.Controls.Add(this.checkBoxAutoRemove);
+            this.groupBoxRemoveRules.Location = new System.Drawing.Point(243, 78);
+            this.groupBoxRemoveRules.Name = "groupBoxRemoveRules";
+            this.groupBoxRemoveRules.Size = new System.Drawing.Size(225, 375);
+            this.groupBoxRemoveRules.TabIndex = 2;
+            this.groupBoxRemoveRules.TabStop = false;
+            this.groupBoxRemoveRules.Text = " Remove Rules ";
             // 
             // pictureBoxKloutRemove
             // 
@@ -506,7 +506,7 @@ namespace RalteVia
             this.ClientSize = new System.Drawing.Size(482, 497);
             this.Controls.Add(this.buttonCancel);
             this.Controls.Add(this.buttonOK);
-            this.Controls.Add(this.groupBoxRemoveFules);
+            this.Controls.Add(this.groupBoxRemoveRules);
             this.Controls.Add(this.groupBoxFollowRules);
             this.Controls.Add(this.groupBoxAccount);
             this.Font = new System.Drawing.Font("Segoe UI", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
@@ -527,8 +527,8 @@ namespace RalteVia
             ((System.ComponentModel.ISupportInitialize)(this.pictureBoxKloutFollow)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownKloutFollowThreshold)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownFollowLimit)).EndInit();
-            this.groupBoxRemoveFules.ResumeLayout(false);
-            this.groupBoxRemoveFules.PerformLayout();
+            this.groupBoxRemoveRules.ResumeLayout(false);
+            this.groupBoxRemoveRules.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBoxKloutRemove)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownKloutRemoveThreshold)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownRemoveLimit)).EndInit();
@@ -546,7 +546,7 @@ namespace RalteVia
         private System.Windows.Forms.ListBox listBoxFollowExceptions;
         private System.Windows.Forms.Button buttonRemoveFollowException;
         private System.Windows.Forms.Button buttonAddFollowException;
-        private System.Windows.Forms.GroupBox groupBoxRemoveFules;
+        private System.Windows.Forms.GroupBox groupBoxRemoveRules;
         private System.Windows.Forms.Button buttonRemoveRemoveException;
         private System.Windows.Forms.Button buttonAddRemoveException;
         private System.Windows.Forms.ListBox listBoxRemoveExceptions;

@@ -124,11 +124,11 @@ namespace RalteVia
                 checkedListBoxLists.Enabled = false;
             }
 
-            // OK needs a username plus both At and Ats values, so settings cannot be saved for an
+            // OK needs a username plus both access token values, so settings cannot be saved for an
             // account that was never signed in.
             buttonOK.Enabled = !string.IsNullOrEmpty(_userAccount.Username)
-                && !string.IsNullOrEmpty(_userAccount.At)
-                && !string.IsNullOrEmpty(_userAccount.Ats);
+                && !string.IsNullOrEmpty(_userAccount.AccessToken)
+                && !string.IsNullOrEmpty(_userAccount.AccessTokenSecret);
         }
 
         private void AccountSettings_Load(object sender, EventArgs e)
@@ -354,7 +354,7 @@ namespace RalteVia
             {
                 // The finally block restores the cursor even when the fetch throws.
                 this.Cursor = Cursors.WaitCursor;
-                TwitterClient client = new TwitterClient(UserSettings.Settings.UserAgent, "YOUR_CONSUMER_KEY", "YOUR_CONSUMER_SECRET", _userAccount.At, _userAccount.Ats);
+                TwitterClient client = new TwitterClient(UserSettings.Settings.UserAgent, "YOUR_CONSUMER_KEY", "YOUR_CONSUMER_SECRET", _userAccount.AccessToken, _userAccount.AccessTokenSecret);
                 List<TwitterList> lists = client.Lists(_userAccount.Username);
                 UpdateAccountListsFromTwitterLists(lists);
             }

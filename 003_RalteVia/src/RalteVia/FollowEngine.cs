@@ -283,8 +283,8 @@ namespace RalteVia
                 _twitter = new TwitterClient(UserSettings.Settings.UserAgent,
                     "YOUR_CONSUMER_KEY",
                     "YOUR_CONSUMER_SECRET",
-                    userAccount.At, 
-                    userAccount.Ats);
+                    userAccount.AccessToken, 
+                    userAccount.AccessTokenSecret);
                 _twitter.Worker = _worker;
 				_twitter.RetryCount = TwitterApiRetryCount;	
                 // Forwards the client's own messages, such as retry notices, into the same log.

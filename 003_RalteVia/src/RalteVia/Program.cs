@@ -60,12 +60,12 @@ namespace RalteVia
               default:
                 try
                 {
-                  FollowEngine populator = new FollowEngine(false, null);
-                  populator.LogLineAvailable += new LogLineAvailableEventHandler(followEngine_LogLineAvailable);
-                  populator.RunEngine();
+                  FollowEngine followEngine = new FollowEngine(false, null);
+                  followEngine.LogLineAvailable += new LogLineAvailableEventHandler(followEngine_LogLineAvailable);
+                  followEngine.RunEngine();
                   // Skipped if RunEngine throws; the exception is swallowed so silent mode never
                   // shows a dialog.
-                  populator.LogLineAvailable -= new LogLineAvailableEventHandler(followEngine_LogLineAvailable);
+                  followEngine.LogLineAvailable -= new LogLineAvailableEventHandler(followEngine_LogLineAvailable);
                 }
                 catch (Exception)
                 {

@@ -119,8 +119,8 @@ namespace RalteVia
                 string accessToken, accessTokenSecret, screenName;
                 _client.GetOAuthToken(pin, _requestToken, out accessToken, out accessTokenSecret, out screenName);
                 _userAccount.Username = screenName;
-                _userAccount.At = accessToken;
-                _userAccount.Ats = accessTokenSecret;
+                _userAccount.AccessToken = accessToken;
+                _userAccount.AccessTokenSecret = accessTokenSecret;
                 Lists = _client.Lists(screenName);
                 DialogResult = DialogResult.OK;
             }

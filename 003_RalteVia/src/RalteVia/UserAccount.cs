@@ -8,8 +8,8 @@ namespace RalteVia {
 	/// exposed through getters.
 	/// </summary>
 	public class UserAccount {
-		private string _at;
-		private string _ats;
+		private string _accessToken;
+		private string _accessTokenSecret;
 		private string _username;
 		private string _password;
 		private bool _autoFollow;
@@ -34,11 +34,11 @@ namespace RalteVia {
 			this(null, null, null, false, false, 7, 200, 50, false, false, false, 10.0, 10.0) {
 		}
 
-		public UserAccount(string username, string at, string ats, bool autoFollow, bool autoRemove, int removeAfterDays, int followLimit,
+		public UserAccount(string username, string accessToken, string accessTokenSecret, bool autoFollow, bool autoRemove, int removeAfterDays, int followLimit,
 			int removeLimit, bool idsUpgraded, bool useKloutForFollow, bool useKloutForRemove, double kloutFollowThreshold, double kloutRemoveThreshold) {
 			_username = username;
-			_at = at;
-			_ats = ats;
+			_accessToken = accessToken;
+			_accessTokenSecret = accessTokenSecret;
 			_autoFollow = autoFollow;
 			_autoRemove = autoRemove;
 			_removeAfterDays = removeAfterDays;
@@ -137,14 +137,14 @@ namespace RalteVia {
 			return _username;
 		}
 
-		public string At {
-			get { return _at; }
-			set { _at = value; }
+		public string AccessToken {
+			get { return _accessToken; }
+			set { _accessToken = value; }
 		}
 
-		public string Ats {
-			get { return _ats; }
-			set { _ats = value; }
+		public string AccessTokenSecret {
+			get { return _accessTokenSecret; }
+			set { _accessTokenSecret = value; }
 		}
 
 		public string Username {

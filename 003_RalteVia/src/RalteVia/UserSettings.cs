@@ -80,7 +80,7 @@ namespace RalteVia
             foreach (UserAccount a in _accountDictionary.Values)
             {
                 XElement account = new XElement(ElementAccount,
-                    new XElement("Username", a.Username), new XElement("At", a.At), new XElement("Ats", a.Ats),
+                    new XElement("Username", a.Username), new XElement("At", a.AccessToken), new XElement("Ats", a.AccessTokenSecret),
                     new XElement("AutoFollow", a.AutoFollow), new XElement("AutoRemove", a.AutoRemove),
                     new XElement("RemoveAfterDays", a.RemoveAfterDays), new XElement("FollowLimit", a.FollowLimit),
                     new XElement("RemoveLimit", a.RemoveLimit), new XElement("IdsUpgraded", a.IdsUpgraded),
