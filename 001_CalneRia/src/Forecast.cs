@@ -118,7 +118,7 @@ namespace CalneRia
     private int DoPaint(Graphics g, bool justHeight)
     {
       int maxYPosition = 0;
-      int i, y, e, f, l;
+      int i, y, red, green, blue;
       string s;
       System.Drawing.SolidBrush b;
       if ( !justHeight ) g.FillRectangle(SystemBrushes.Info, ClientRectangle);
@@ -150,12 +150,12 @@ namespace CalneRia
                   y, WeatherColumnWidth, ClientRectangle.Height - y - WeatherPageSpacing);
                 // Darkens each channel of the Info colour by 15, clamped at 0 because
                 // Color.FromArgb throws on negatives; a channel of 10 becomes 0, 200 becomes 185.
-                e = SystemColors.Info.R - WeatherWeekendColorAdj; f = SystemColors.Info.G - WeatherWeekendColorAdj; 
-                l = SystemColors.Info.B - WeatherWeekendColorAdj;
-                if ( e < 0 ) e = 0;
-                if ( f < 0 ) f = 0;
-                if ( l < 0 ) l = 0;
-                b = new SolidBrush(System.Drawing.Color.FromArgb(e, f, l));
+                red = SystemColors.Info.R - WeatherWeekendColorAdj; green = SystemColors.Info.G - WeatherWeekendColorAdj; 
+                blue = SystemColors.Info.B - WeatherWeekendColorAdj;
+                if ( red < 0 ) red = 0;
+                if ( green < 0 ) green = 0;
+                if ( blue < 0 ) blue = 0;
+                b = new SolidBrush(System.Drawing.Color.FromArgb(red, green, blue));
                 g.FillRectangle(b, cR);
                 b.Dispose();
             }
@@ -212,7 +212,7 @@ namespace CalneRia
           }
           // Advanced in both passes, even with no icon drawn, so the measured height matches the
           // painted layout.
-          curTop += WeatherPicHeight + 7;
+          curTop += WeatherPicHeight + WeatherPageSpacing;
 
           if ( i == 0 && DateTime.Now.Hour >= WeatherNow ) 
           {

@@ -753,38 +753,37 @@ namespace CalneRia
         private string WindDirectionFromDegrees(int windInDegrees)
         {
             string windDirectionText;
-            double windInTheNorthmDegrees = windInDegrees;
-            if (windInTheNorthmDegrees >= 22.5 && windInTheNorthmDegrees < 67.5)
+            if (windInDegrees >= 22.5 && windInDegrees < 67.5)
             {
                 //Northeast.
                 windDirectionText = "NE";
             }
-            else if (windInTheNorthmDegrees >= 67.5 && windInTheNorthmDegrees < 112.5)
+            else if (windInDegrees >= 67.5 && windInDegrees < 112.5)
             {
                 //East.
                 windDirectionText = "E";
             }
-            else if (windInTheNorthmDegrees >= 112.5 && windInTheNorthmDegrees < 157.5)
+            else if (windInDegrees >= 112.5 && windInDegrees < 157.5)
             {
                 //Southeast.
                 windDirectionText = "SE";
             }
-            else if (windInTheNorthmDegrees >= 157.5 && windInTheNorthmDegrees < 202.5)
+            else if (windInDegrees >= 157.5 && windInDegrees < 202.5)
             {
                 //South.
                 windDirectionText = "S";
             }
-            else if (windInTheNorthmDegrees >= 202.5 && windInTheNorthmDegrees < 247.5)
+            else if (windInDegrees >= 202.5 && windInDegrees < 247.5)
             {
                 //Southwest.
                 windDirectionText = "SW";
             }
-            else if (windInTheNorthmDegrees >= 247.5 && windInTheNorthmDegrees < 292.5)
+            else if (windInDegrees >= 247.5 && windInDegrees < 292.5)
             {
                 //West.
                 windDirectionText = "W";
             }
-            else if (windInTheNorthmDegrees >= 292.5 && windInTheNorthmDegrees < 337.5)
+            else if (windInDegrees >= 292.5 && windInDegrees < 337.5)
             {
                 //Northwest.
                 windDirectionText = "NW";

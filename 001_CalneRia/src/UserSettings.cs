@@ -322,7 +322,7 @@ namespace CalneRia
                         }
                         catch
                         {
-                            this.Latitude = (double)0.0;
+                            this.Latitude = 0.0;
                         }
                     }
                     break;
@@ -335,7 +335,7 @@ namespace CalneRia
                         }
                         catch
                         {
-                            this.Longitude = (double)0.0;
+                            this.Longitude = 0.0;
                         }
                     }
                     break;

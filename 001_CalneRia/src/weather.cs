@@ -623,15 +623,11 @@ namespace CalneRia
                         {
                             for (int j = 0; j < bitmap.Height; j++)
                             {
-                                Color color = new Color();
-                                Color newpixel = new Color();
-                                int grayscale;
-
-                                color = bitmap.GetPixel(i, j);
+                                Color color = bitmap.GetPixel(i, j);
                                 // Plain average of the three channels, for example (200, 100, 30)
                                 // gives 110. The three-argument FromArgb makes every pixel opaque.
-                                grayscale = (color.R + color.G + color.B) / 3;
-                                newpixel = Color.FromArgb(grayscale, grayscale, grayscale);
+                                int grayscale = (color.R + color.G + color.B) / 3;
+                                Color newpixel = Color.FromArgb(grayscale, grayscale, grayscale);
                                 bitmap.SetPixel(i, j, newpixel);
                             }
                         }
@@ -727,17 +723,15 @@ namespace CalneRia
                 int j;
 
                 // first, try to get maximum and minimum temperatures, mark a row as invalid if unable to set everything
-                XmlNodeList maximumTemperatures = doc.GetElementsByTagName("temperature");
+                XmlNodeList temperatures = doc.GetElementsByTagName("temperature");
                 // Each series fills days from index 0 and stops after ForecastLength values; extra
                 // values are ignored. A missing type attribute throws and ends the whole parse as
                 // failed.
-                for (int i = 0; i < maximumTemperatures.Count; i++)
+                for (int i = 0; i < temperatures.Count; i++)
                 {
-                    string maxmin = maximumTemperatures[i].Attributes["type"].Value;
-
-                    if (@"maximum" == maximumTemperatures[i].Attributes["type"].Value)
+                    if (@"maximum" == temperatures[i].Attributes["type"].Value)
                     {
-                        XmlNodeList children = maximumTemperatures[i].ChildNodes;
+                        XmlNodeList children = temperatures[i].ChildNodes;
                         j = 0;
                         for (int k = 0; k < children.Count; k++)
                         {
@@ -762,9 +756,9 @@ namespace CalneRia
                         }
                     }
 
-                    if (@"minimum" == maximumTemperatures[i].Attributes["type"].Value)
+                    if (@"minimum" == temperatures[i].Attributes["type"].Value)
                     {
-                        XmlNodeList children = maximumTemperatures[i].ChildNodes;
+                        XmlNodeList children = temperatures[i].ChildNodes;
                         j = 0;
                         for (int k = 0; k < children.Count; k++)
                         {
